@@ -12,7 +12,6 @@ namespace Torrimex.Obdatra.Applications.Weather
     using Torrimex.Obdatra.SharedLocalModules;
     using Torrimex.Obdatra.SharedUI;
     using Torrimex.Obdatra.Diag;
-    using Torrimex.Obdatra.Graphics;
     using Torrimex.Obdatra.Applications.Theme;
     using Navsuite.Configuration;
     using TraceListenerUtilities;
@@ -20,6 +19,7 @@ namespace Torrimex.Obdatra.Applications.Weather
     using NavSdk;
     using Torrimex.Obdatra.UICanvas.Graphics;
     using Torrimex.Obdatra.SharedLocalModules.WeatherCommon;
+    using WeatherCommon = Torrimex.Obdatra.SharedLocalModules.WeatherCommon;
 
 
 

@@ -47,7 +47,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             {
                 if (_ViewHandler == null)
                 {
-                    _ViewHandler = new ViewHandler((Canvas)_PaneLocal._Canvas);
+                    _ViewHandler = new ViewHandler((UICanvas.Canvas)_PaneLocal._Canvas);
                     _PaneLocal._Canvas.SetViewHandler(_ViewHandler);
                 }
                 else if (_ViewHandler.CurrentInteractionHandler != null)
@@ -435,25 +435,25 @@ namespace Torrimex.Obdatra.Applications.Weather
                 bool enable;
                 switch (overlay)
                 {
-                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Canadian:
+                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.CanadianRadar:
                         enable = _PaneLocal._Canvas.CanadianRadarOverlayEnable;
                         break;
                     case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.EchoTops:
                         enable = _PaneLocal._Canvas.EchoTopsOverlayEnable;
                         break;
-                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Norad:
+                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.NORAD:
                         enable = _PaneLocal._Canvas.NoradOverlayEnable;
                         break;
                     case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.WaterTemp:
                         enable = _PaneLocal._Canvas.WaterTempOverlayEnable;
                         break;
-                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.WaveHeight:
+                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.WaveHeights:
                         enable = _PaneLocal._Canvas.WaveHeightsOverlayEnable;
                         break;
-                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.WindsForecast:
+                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.WindsForecasts:
                         enable = _PaneLocal._Canvas.WindsForcastOverlayEnable;
                         break;
-                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Barometer:
+                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Barometrical:
                         enable = _PaneLocal._Canvas.BarometricalOverlayEnable;
                         break;
                     case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Lightning:
@@ -538,7 +538,7 @@ namespace Torrimex.Obdatra.Applications.Weather
                 Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum overlay = (Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum)System.Enum.Parse(typeof(Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum), key[0]);
                 switch (overlay)
                 {
-                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Barometer:
+                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Barometrical:
                         return true;
                     case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Storm:
                         return true;
@@ -575,7 +575,7 @@ namespace Torrimex.Obdatra.Applications.Weather
                 Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum overlay = (Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum)System.Enum.Parse(typeof(Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum), key[0]);
                 switch (overlay)
                 {
-                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Barometer:
+                    case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Barometrical:
                         GoToBarometricalSettings();
                         break;
                     case Torrimex.Obdatra.SharedLocalModules.WeatherCommon.WeatherOverlayEnum.Storm:

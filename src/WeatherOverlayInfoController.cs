@@ -93,7 +93,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             if (string.IsNullOrEmpty(sb.ToString()))
             {
 
-                sb.AppendFormat("{0}->{1}", LT.Get(WeatherOverlayEnum.NONE.ToString() + ".Abbr"), LT.Get(WeatherOverlayStatus.NONE.ToString()));
+                sb.AppendFormat("{0}->{1}", LT.Get(WeatherOverlayEnum.None.ToString() + ".Abbr"), LT.Get(WeatherOverlayStatus.NONE.ToString()));
             }
 
             // Each entry ends with a newline, which becomes ", ", so the text always ends in a

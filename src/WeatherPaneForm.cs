@@ -489,7 +489,7 @@ namespace Torrimex.Obdatra.Applications.Weather
                 case WeatherOverlayEnum.EchoTops:
                     this._Canvas.EchoTopsOverlayEnable = arg.Enabled;
                     break;                
-                case WeatherOverlayEnum.Norad:
+                case WeatherOverlayEnum.NORAD:
                     this._Canvas.NoradOverlayEnable = arg.Enabled;
                     break;
                 case WeatherOverlayEnum.WaterTemp:
@@ -498,7 +498,7 @@ namespace Torrimex.Obdatra.Applications.Weather
                 case WeatherOverlayEnum.WaveHeights:
                     this._Canvas.WaveHeightsOverlayEnable = arg.Enabled;
                     break;
-                case WeatherOverlayEnum.WindsForecast:
+                case WeatherOverlayEnum.WindsForecasts:
                     this._Canvas.WindsForcastOverlayEnable = arg.Enabled;
                     break;
                 case WeatherOverlayEnum.Barometrical:

@@ -16,7 +16,7 @@ namespace Torrimex.Obdatra.Applications.Weather
     /// and weather options go to the canvas. Chart features the weather map does not support return
     /// fixed defaults and ignore writes.
     /// </summary>
-    public class WeatherSettings : AbstractWeatherSettings, IWeatherSettings, IDisposable
+    public class WeatherSettings : AbstractWeatherSettings, IWeatherSettings, IChartSettings, IDisposable
     {
         #region Inner classes
 
