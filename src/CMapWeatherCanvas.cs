@@ -80,10 +80,10 @@ namespace Torrimex.Obdatra.Applications.Weather
                     _GdiCMap = null;
                 }
                 // The COM interface is released before the ActiveX host is disposed, since it was
-                // obtained from that host's OCX.
+                // obtained from that host's OCX; an OCX that is no COM object has nothing to release.
                 if (axGeoCtl2 != null)
                 {
-                    Marshal.ReleaseComObject(axGeoCtl2);
+                    if (Marshal.IsComObject(axGeoCtl2)) Marshal.ReleaseComObject(axGeoCtl2);
                     axGeoCtl2 = null;
                 }
                 if (axGeoCtl != null)
