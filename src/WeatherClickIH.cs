@@ -30,7 +30,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             {
                 GlobePoint pos = this.CursorPosition();
             	
-                this._Pane.UpdateCursorPosition(pos);
+                this._Pane._Canvas.UpdateCursorPosition(pos);
                 // This cast assumes the pane's controller is a WeatherController. Any other type
                 // throws and is swallowed by the catch.
                 WeatherController weatherController = (WeatherController)this._Pane.Controller;

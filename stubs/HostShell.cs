@@ -204,11 +204,13 @@ namespace Torrimex.Obdatra.Applications.Common
         }
 
         public string MessageID { get; private set; }
+        public string Message { get; private set; }
 
         public void Show(string message, string messageID, bool closeOnClick)
         {
             MessageID = messageID;
-            Text = message;
+            Message = message;
+            Text = "[" + messageID + "] " + message;
             _CloseOnClick = closeOnClick;
             Visible = true;
             BringToFront();
