@@ -125,6 +125,11 @@ namespace AxCMGeoCtlLib
         readonly CMapGeoControlClass _Ocx = new CMapGeoControlClass();
         readonly Dictionary<tagGC_PROPERTY, int> _Properties = new Dictionary<tagGC_PROPERTY, int>();
         readonly Dictionary<tagGP_PARAMS, object> _Params = new Dictionary<tagGP_PARAMS, object>();
+        static readonly tagGP_PARAMS[] _DoubleParams =
+        {
+            tagGP_PARAMS.GP_SHALLOWCONTOURDEPTH, tagGP_PARAMS.GP_SAFETYCONTOURDEPTH, tagGP_PARAMS.GP_SAFETYDEPTH,
+            tagGP_PARAMS.GP_DEEPCONTOURDEPTH, tagGP_PARAMS.GP_OVERSCALEINDICATORUPPERLIMIT
+        };
         double _Scale = 1000000, _LatDeg, _LonDeg, _AzimuthDeg;
         int _DataScale;
         Point _Mouse;
@@ -193,12 +198,15 @@ namespace AxCMGeoCtlLib
             Invalidate();
         }
 
-        /// <summary>The stored value, or null for a parameter never put.</summary>
+        /// <summary>
+        /// The stored value; a parameter never put reads as the engine's default: 0.0 for depths and
+        /// limits, GP_FALSE for the others.
+        /// </summary>
         public object GetPresentationParam(tagGP_PARAMS param)
         {
             object value;
-            _Params.TryGetValue(param, out value);
-            return value;
+            if (_Params.TryGetValue(param, out value)) return value;
+            return Array.IndexOf(_DoubleParams, param) >= 0 ? (object)0.0 : (int)tagGP_PARAM_BOOLVALUE.GP_FALSE;
         }
 
         public void PutPresentationParam(tagGP_PARAMS param, object value)
