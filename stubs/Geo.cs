@@ -15,7 +15,6 @@ namespace Torrimex.Obdatra.Geo
 
         public static readonly Angle Zero = new Angle(0);
         public static Angle Deg(double deg) { return new Angle(deg * Math.PI / 180); }
-        public static Angle Rad(double rad) { return new Angle(rad); }
         /// <summary>An angle from the chart engine's fine integer unit.</summary>
         public static Angle Nrm(int fineUnits) { return Deg(fineUnits / FineUnitsPerDegree); }
 
@@ -40,17 +39,11 @@ namespace Torrimex.Obdatra.Geo
         public Speed Speed { get; }
     }
 
-    public struct Distance
-    {
-        public Distance(double metres) { InMetres = metres; }
-        public double InMetres { get; }
-    }
+    /// <summary>A distance; the weather pane only passes it on.</summary>
+    public struct Distance { }
 
-    public struct Depth
-    {
-        public Depth(double metres) { InMetres = metres; }
-        public double InMetres { get; }
-    }
+    /// <summary>A depth; the weather pane only passes it on.</summary>
+    public struct Depth { }
 
     /// <summary>
     /// A position in radians. Geographic longitudes run -pi..pi; the chart engine's frame runs
@@ -67,8 +60,6 @@ namespace Torrimex.Obdatra.Geo
 
         public static readonly GlobePoint Zero = new GlobePoint(0, 0);
 
-        public double Lat { get { return _Lat; } }
-        public double Lon { get { return _Lon; } }
         public double LatDeg { get { return _Lat * 180 / Math.PI; } }
         public double LonDeg { get { return _Lon * 180 / Math.PI; } }
         public bool IsZero { get { return _Lat == 0 && _Lon == 0; } }
@@ -96,8 +87,6 @@ namespace Torrimex.Obdatra.Geo
         }
 
         public override int GetHashCode() { return Math.Round(_Lat, 6).GetHashCode() ^ Math.Round(_Lon, 6).GetHashCode(); }
-
-        public override string ToString() { return string.Format("{0:F5} {1:F5}", LatDeg, LonDeg); }
     }
 
     public enum Curve { Circuit }

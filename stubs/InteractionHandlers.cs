@@ -92,11 +92,8 @@ namespace Torrimex.Obdatra.UICanvas
         public ZoomFrame(Canvas canvas, FrameMode mode, bool filled)
         {
             _Canvas = canvas;
-            Mode = mode;
             _Filled = filled;
         }
-
-        public FrameMode Mode { get; }
 
         /// <summary>Frames smaller than this many pixels each way are clicks, not frames.</summary>
         public int Minimum { get; set; }

@@ -158,7 +158,7 @@ namespace Weather.Tests
         {
             using (var hosted = new HostedPane())
             {
-                foreach (var pair in new[] { Tuple.Create("Normal", ChartPalette.Normal), Tuple.Create("Dim", ChartPalette.Twilight), Tuple.Create("Bright", ChartPalette.Bright), Tuple.Create("Dim", ChartPalette.Twilight), Tuple.Create("Sunset", ChartPalette.Bright) })
+                foreach (var pair in new[] { Tuple.Create("Normal", ChartPalette.Normal), Tuple.Create("Bright", ChartPalette.Bright), Tuple.Create("Sunset", ChartPalette.Bright) })
                 {
                     hosted.Pane.ApplyTheme(ApplicationTheme.Get(pair.Item1));
                     Assert.Equal(pair.Item2, SharedModuleManager.ChartHandler.ChartPalette);

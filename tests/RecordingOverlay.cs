@@ -24,9 +24,7 @@ namespace Weather.Tests
         public WeatherOverlayInfo OverlayInfo { get; } = new WeatherOverlayInfo { OverlayName = "Observation" };
         public bool Enable { get; set; }
         public float Transparency { get; set; }
-        public float[] Scaling { get; private set; }
-
-        public void SetARGBScaling(float a, float r, float g, float b) { Scaling = new[] { a, r, g, b }; }
+        public void SetARGBScaling(float a, float r, float g, float b) { }
         public void Recenter() { Calls.Add("Recenter"); }
         public void Pan() { Calls.Add("Pan"); }
         public void Zoom() { Calls.Add("Zoom"); }
