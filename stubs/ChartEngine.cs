@@ -119,6 +119,7 @@ namespace AxCMGeoCtlLib
     {
         const double EarthRadius = 6378137.0;
         const double MetresPerPixelAtScale1 = 0.0254 / 96;
+        const double FineUnitsPerDegree = 1e6;
         const int WM_MOUSEMOVE = 0x200, WM_LBUTTONDOWN = 0x201, WM_LBUTTONUP = 0x202, MK_LBUTTON = 0x1;
         const int GridLines = 0x04;
 
@@ -148,7 +149,7 @@ namespace AxCMGeoCtlLib
 
         public object GetOcx() { return _Ocx; }
 
-        static int Fine(double deg) { return (int)Math.Round(deg * 1e6); }
+        static int Fine(double deg) { return (int)Math.Round(deg * FineUnitsPerDegree); }
 
         public void GetParams(out double scale, out int la, out int fi, out int azimuth, out int dataScale)
         {
@@ -162,7 +163,7 @@ namespace AxCMGeoCtlLib
         /// <summary>Scale and centre with the angles in the fine integer unit, as GetParams gives them.</summary>
         public void PutParams(double scale, int la, int fi, int azimuth, int dataScale)
         {
-            PutParams(scale, la / 1e6, fi / 1e6, azimuth / 1e6, dataScale);
+            PutParams(scale, la / FineUnitsPerDegree, fi / FineUnitsPerDegree, azimuth / FineUnitsPerDegree, dataScale);
         }
 
         /// <summary>Scale and centre with the angles in degrees.</summary>
