@@ -122,11 +122,15 @@ namespace Torrimex.Obdatra.Common.UI
             set { _AdditionalText = value ?? string.Empty; UpdateText(); }
         }
 
-        /// <summary>Off greys the button; it stays clickable.</summary>
+        /// <summary>Off greys the button; it stays clickable. On takes the menu's colour again.</summary>
         public ButtonState State
         {
             get { return _State; }
-            set { _State = value; ForeColor = value == ButtonState.On ? SystemColors.ControlText : SystemColors.GrayText; }
+            set
+            {
+                _State = value;
+                if (value == ButtonState.On) ResetForeColor(); else ForeColor = Color.Gray;
+            }
         }
 
         public bool SubpanelOpen
