@@ -231,9 +231,9 @@ namespace Torrimex.Obdatra.Applications.Weather
 
         public bool AntiClutter
         {
-            // Reports true whenever the parameter returns any non-null value. The value itself is
-            // not checked.
-            get { return _GeoControl.GetPresentationParam(tagGP_PARAMS.GP_EXCLUDENONESSELLIPSES) != null; }
+            // The value reads as a bool: the setter's bool, or the TURNON constant written in
+            // ApplyFixedSettings.
+            get { return Convert.ToBoolean(_GeoControl.GetPresentationParam(tagGP_PARAMS.GP_EXCLUDENONESSELLIPSES)); }
             set
             {
                 // The bool is passed straight in, not mapped to the TURNON constants used in
@@ -368,8 +368,8 @@ namespace Torrimex.Obdatra.Applications.Weather
             get 
             {
                 object val =  _GeoControl.GetPresentationParam(tagGP_PARAMS.GP_NONE_TEXT_EXCLUDED);
-                // As with AntiClutter, any non-null value reads as true.
-                return  val != null;
+                // Only the DOWN value, which the setter writes for true, reads as true.
+                return  val != null && Convert.ToInt32(val) == (int)tagGP_NONE_TEXT_EXCLUDED_PARAM.GP_NONE_TEXT_EXCLUDED_DOWN;
             }
             set 
             {

@@ -36,7 +36,9 @@ namespace Weather.Tests
                 settings.SafetyContourDepth = 12.5;
                 Assert.Equal(12.5, geo.GetPresentationParam(tagGP_PARAMS.GP_SAFETYDEPTH));
                 settings.AntiClutter = false;
-                Assert.True(settings.AntiClutter);
+                Assert.False(settings.AntiClutter);
+                settings.ShowIsolatedDangers = false;
+                Assert.False(settings.ShowIsolatedDangers);
                 settings.TextNational = true;
                 settings.LightSectors = LightSector.Important;
                 settings.Detail = ChartDetail.DetailStandard;
