@@ -925,10 +925,10 @@ namespace Torrimex.Obdatra.Applications.Weather
             {
                 DisableAll();
 
-                // The value is a comma-separated list of WeatherOverlayEnum names. Enum.Parse
-                // throws on any name that does not match, including an empty entry left by a
-                // trailing comma, and that stops the loop part way through.
-                string[] Overlays = quickComboString.Split(',');
+                // The value is a comma-separated list of WeatherOverlayEnum names. Empty entries,
+                // such as one left by a trailing comma, are skipped; Enum.Parse throws on any other
+                // name that does not match, and that stops the loop part way through.
+                string[] Overlays = quickComboString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string str in Overlays)
                 {
                     WeatherOverlayEnum we = (WeatherOverlayEnum)Enum.Parse(typeof(WeatherOverlayEnum), str);
@@ -951,7 +951,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             if (!string.IsNullOrEmpty(tmp))
             {
 
-                string[] Overlays = tmp.Split(',');
+                string[] Overlays = tmp.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string str in Overlays)
                 {
                     WeatherOverlayEnum we = (WeatherOverlayEnum)Enum.Parse(typeof(WeatherOverlayEnum), str);

@@ -283,7 +283,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             MultiButton btn = sender as MultiButton;
             if ( btn != null )
             {
-                btn.AdditionalButtonText = GetQuickComboStr(e.EventTemplate.DomainData);
+                btn.AdditionalButtonText = combos.Exists(c => c.Enabled) ? GetQuickComboStr(e.EventTemplate.DomainData) : "";
             }
 
             // The list is assigned back through the property rather than only changing its
@@ -304,7 +304,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             // The combo value is a comma-separated list of overlay names. Empty entries are
             // skipped and each name is shown by its translated ".Abbr" text, e.g. "A,B" becomes
             // the abbreviation of A, then ", ", then the abbreviation of B.
-            string[] allValues = quickCombo.Value.Split(',');
+            string[] allValues = quickCombo.Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             var sb = new StringBuilder(allValues.Length);
             for (var i = 0; i < allValues.Length; ++i)
             {

@@ -451,25 +451,33 @@ namespace Torrimex.Obdatra.Applications.Weather
         #endregion
 
         /// <summary>
-        /// Closes any open dialog and pumps pending messages before the change starts.
-        /// RunWorkerAsync throws if the worker is already busy, so a second call made while one is
-        /// still running will fail.
+        /// Closes any open dialog and pumps pending messages before the change starts, until a
+        /// change still running has completed, as RunWorkerAsync throws while the worker is busy.
         /// </summary>
         public void WeatherOverlayEnabled(WeatherOverlayEnum overlay, bool enabled)
         {
             CloseDialog();
-            Application.DoEvents();
+            do
+            {
+                Application.DoEvents();
+            } while (this.backgroundWorker1.IsBusy);
 
             WeatherOverlayEnabledStruct arg = new WeatherOverlayEnabledStruct(overlay, enabled);
             this.backgroundWorker1.RunWorkerAsync(arg);
         }
 
         /// <summary>
-        /// Runs on a worker thread and sets canvas properties from there. Any overlay value not
-        /// listed here turns off every overlay.
+        /// Runs on a worker thread and sets the canvas properties on the UI thread, which owns the
+        /// canvas. Any overlay value not listed here turns off every overlay.
         /// </summary>
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new DoWorkEventHandler(backgroundWorker1_DoWork), sender, e);
+                return;
+            }
+
             WeatherOverlayEnabledStruct arg;
 
             arg = e.Argument as WeatherOverlayEnabledStruct;

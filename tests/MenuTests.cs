@@ -1,8 +1,10 @@
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Torrimex.Obdatra.Applications.Weather;
 using Torrimex.Obdatra.Common.UI;
 using Torrimex.Obdatra.SharedLocalModules;
+using Torrimex.Obdatra.SharedLocalModules.WeatherCommon;
 using Xunit;
 
 namespace Weather.Tests
@@ -77,6 +79,14 @@ namespace Weather.Tests
                 OpenOverlays(hosted);
                 dialog.DialogMenu.GetButton("MainPanel", "btnReturn").PerformClick();
                 Assert.False(dialog.Visible);
+
+                // A second change made while the first is running waits for it; both run on the UI thread.
+                var overlay = RecordingOverlay.Register();
+                hosted.Pane.WeatherOverlayEnabled(WeatherOverlayEnum.Lightning, true);
+                hosted.Pane.WeatherOverlayEnabled(WeatherOverlayEnum.Observation, true);
+                HostedPane.Pump(() => overlay.Enable);
+                Assert.True(hosted.Canvas.LightningOverlayEnable);
+                Assert.Equal(Thread.CurrentThread.ManagedThreadId, overlay.EnableThread);
             }
         }
 
@@ -222,6 +232,13 @@ namespace Weather.Tests
                 Assert.Equal("", button.AdditionalButtonText);
                 Assert.Equal("NONE->no overlay", hosted.OverlayStatus);
                 Assert.False(canvas.CanadianRadarOverlayEnable);
+
+                ChooseQuickCombo(hosted, 1);
+                button.AddChoice("WeatherQuickComboOff", "Off");
+                ChooseQuickCombo(hosted, 5);
+                Assert.Equal("", button.AdditionalButtonText);
+                Assert.DoesNotContain(canvas.WeatherQuickCombos, c => c.Enabled);
+                Assert.False(canvas.CanadianRadarOverlayEnable);
             }
         }
 
@@ -231,12 +248,15 @@ namespace Weather.Tests
             using (var hosted = new HostedPane())
             {
                 var combos = hosted.Canvas.WeatherQuickCombos;
-                combos[0].Value = ",Lightning,,Storm";
+                combos[0].Value = ",Lightning,,Storm,";
                 combos[0].Enabled = true;
                 ((WeatherController)hosted.Pane.Controller).InitQuickCombosBtn();
                 var button = hosted.Button("MainPanel", "btnWeatherQuickCombos");
                 Assert.Equal("LTNG, STRM", button.AdditionalButtonText);
                 Assert.Equal(0, button.CurrentSelectedChildIndex);
+
+                ChooseQuickCombo(hosted, 0);
+                Assert.True(hosted.Canvas.LightningOverlayEnable && hosted.Canvas.StormOverlayEnable);
             }
         }
 

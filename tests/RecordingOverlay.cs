@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using System.Threading;
 using NavSdk;
 using Torrimex.Obdatra.Geo;
 using Torrimex.Obdatra.SharedLocalModules;
@@ -22,7 +23,9 @@ namespace Weather.Tests
 
         public NavPID WeatherProductID { get { return NavPID.NavPID_Observation; } }
         public WeatherOverlayInfo OverlayInfo { get; } = new WeatherOverlayInfo { OverlayName = "Observation" };
-        public bool Enable { get; set; }
+        public int EnableThread;
+        bool _Enable;
+        public bool Enable { get { return _Enable; } set { _Enable = value; EnableThread = Thread.CurrentThread.ManagedThreadId; } }
         public float Transparency { get; set; }
         public void SetARGBScaling(float a, float r, float g, float b) { }
         public void Recenter() { Calls.Add("Recenter"); }
