@@ -466,10 +466,14 @@ namespace Torrimex.Obdatra.Applications.Weather
 			get {return GetOcx();}
 			set
 			{
-				// The old control is only removed from Controls, not disposed, and the new one is
-				// not added here.
+				// The old control is only removed from Controls, not disposed. The new one takes
+				// its place, and the COM interface, context and settings follow it.
 				Controls.Remove(axGeoCtl);
 				axGeoCtl = (AxCMGeoCtlLib.AxCMapGeoControl)value;
+				Controls.Add(axGeoCtl);
+				axGeoCtl2 = (CMGeoCtlLib.ICMapGeoControl2)axGeoCtl.GetOcx();
+				_GdiCMap = new WeatherGlobeContext(this, axGeoCtl, null);
+				_Settings = new WeatherSettings(this, axGeoCtl);
 			}
 		}
 

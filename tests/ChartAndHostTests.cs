@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using CMGeoCtlLib;
 using Torrimex.Obdatra.Applications.Theme;
@@ -132,6 +133,14 @@ namespace Weather.Tests
                 chart.SARStations = false;
                 Assert.Equal(new[] { 185, 193 }, sections.GetSupplementarySections("MAX Pro"));
                 Assert.True(chart.GMDSSAreas && !chart.SARStations);
+
+                var replacement = new AxCMGeoCtlLib.AxCMapGeoControl();
+                chart.Implementation = replacement;
+                Assert.Contains(replacement, hosted.Canvas.Controls.Cast<Control>());
+                chart.SARStations = true;
+                Assert.Equal(new[] { 186 }, ((CMapGeoControlClass)chart.Implementation).GetSupplementarySections("MAX Pro"));
+                chart.Settings.LatLonGrid = true;
+                Assert.Equal(0x05, replacement.get_Property(tagGC_PROPERTY.GC_GRID));
             }
         }
 
