@@ -21,7 +21,8 @@ namespace Torrimex.Obdatra.Applications.Weather
         }
 
         /// <summary>
-        /// Every click ends in true, even on failure, so the click is always reported as handled.
+        /// Every click ends in true, so the click is always reported as handled; a failure is
+        /// published.
         /// The finally block always restores the view cursor.
         /// </summary>
         public override bool MouseUp(object sender, MouseEventArgs ev)
@@ -32,15 +33,16 @@ namespace Torrimex.Obdatra.Applications.Weather
             	
                 this._Pane._Canvas.UpdateCursorPosition(pos);
                 // This cast assumes the pane's controller is a WeatherController. Any other type
-                // throws and is swallowed by the catch.
+                // throws and is published by the catch.
                 WeatherController weatherController = (WeatherController)this._Pane.Controller;
 
 				weatherController.DoWeatherForecastOnCursorPosition(pos);
 
                 return true;
             }
-            catch
+            catch (System.Exception e)
             {
+                ExceptionManager.Publish(e);
                 return true;
             }
             finally

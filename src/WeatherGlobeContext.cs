@@ -15,6 +15,7 @@ namespace Torrimex.Obdatra.Applications.Weather
         /// </summary>
         AxCMGeoCtlLib.AxCMapGeoControl _GeoControl;
         WeatherCanvas _WCanvas;
+        Font _Font;
 
 
 
@@ -29,7 +30,8 @@ namespace Torrimex.Obdatra.Applications.Weather
             this._Canvas = canvas;
             this._WCanvas = (WeatherCanvas)canvas;
             this._GeoControl = geoControl;
-            _Settings = new GraphicsSettings(Curve.Circuit, new Font("Trebuchet MS", 10.0f), Pens.Black, Brushes.Black);
+            _Font = new Font("Trebuchet MS", 10.0f);
+            _Settings = new GraphicsSettings(Curve.Circuit, _Font, Pens.Black, Brushes.Black);
         }
 
         /// <summary>
@@ -85,10 +87,13 @@ namespace Torrimex.Obdatra.Applications.Weather
         #region IDisposable メンバ
 
         /// <summary>
-        /// Only clears references; the geo control itself is not disposed here.
+        /// Disposes the font made for this context and clears references; the geo control itself
+        /// is not disposed here.
         /// </summary>
         public void Dispose()
         {
+            if (this._Font != null) this._Font.Dispose();
+            this._Font = null;
             this._Canvas = null;
             this._WCanvas = null;
             this._GeoControl = null;
