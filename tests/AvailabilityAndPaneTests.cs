@@ -8,7 +8,6 @@ namespace Weather.Tests
 {
     public class AvailabilityAndPaneTests
     {
-        // J1
         [Fact]
         public void ReasonIsNetworkUnavailableWhenTheNetworkIsDownElseTheRefusedLicence()
         {
@@ -28,7 +27,7 @@ namespace Weather.Tests
             }
         }
 
-        // J2, first run: default settings, nothing enabled
+        // First run: default settings, nothing enabled
         [Fact]
         public void PaneOpensOnTheInitialViewWithItsLayersMenuAndTheNoneEntry()
         {
@@ -44,7 +43,7 @@ namespace Weather.Tests
             }
         }
 
-        // J2, saved settings enabling overlays
+        // Saved settings enabling overlays
         [Fact]
         public void PaneEnablesTheSavedOverlaysAndListsThemInTheStatusBar()
         {

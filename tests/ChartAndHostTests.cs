@@ -15,7 +15,6 @@ namespace Weather.Tests
 {
     public class ChartAndHostTests
     {
-        // J14
         [Fact]
         public void ChartSettingsStartFixedReachTheControlAndCopyToAnotherChart()
         {
@@ -90,7 +89,6 @@ namespace Weather.Tests
             }
         }
 
-        // J15
         [Fact]
         public void HostChartCallsReachTheControlAndTheCm93Manager()
         {
@@ -144,7 +142,6 @@ namespace Weather.Tests
             }
         }
 
-        // J16
         [Fact]
         public void ThemeSetsTheChartPaletteCanvasPensAndStatusBar()
         {
@@ -177,7 +174,6 @@ namespace Weather.Tests
             }
         }
 
-        // J17
         [Fact]
         public void OperationModeFocusesTheMenuOtherModesTheChartWithCursorEdging()
         {
@@ -208,7 +204,6 @@ namespace Weather.Tests
             }
         }
 
-        // J18
         [Fact]
         public void ClosingThePaneDisposesAndDetachesEverythingAndANewPaneCanBeTaken()
         {

@@ -22,7 +22,6 @@ namespace Weather.Tests
             return box.Visible ? box.MessageID + ": " + box.Message : null;
         }
 
-        // J3
         [Fact]
         public void ClickShowsTheCursorMovesTheMarkerAndReportsTheForecastNearby()
         {
@@ -46,7 +45,6 @@ namespace Weather.Tests
             }
         }
 
-        // J4
         [Fact]
         public void ArrowKeyAndPanZonePanByPanFactorAndStopFollowingTheVessel()
         {
@@ -95,7 +93,6 @@ namespace Weather.Tests
             }
         }
 
-        // J5
         [Fact]
         public void PlusMinusAndAZoomFrameZoomTheChartAndTheOverlays()
         {
@@ -198,7 +195,6 @@ namespace Weather.Tests
             }
         }
 
-        // J6
         [Fact]
         public void VesselButtonCentresOnTheVesselAndTheHostToggles()
         {
@@ -224,7 +220,6 @@ namespace Weather.Tests
             }
         }
 
-        // J13
         [Fact]
         public void SelfDrawComposesOverlaysThenStackedPalettesThenLayers()
         {

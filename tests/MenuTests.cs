@@ -48,7 +48,6 @@ namespace Weather.Tests
             return button;
         }
 
-        // J7
         [Fact]
         public void OverlaysDialogEnablesTheSelectedOverlaySavesItAndClearsTheQuickCombos()
         {
@@ -119,7 +118,6 @@ namespace Weather.Tests
             }
         }
 
-        // J8
         [Fact]
         public void OverlaySettingsOpensThePanelOfTheSelectedRowAndReturns()
         {
@@ -157,7 +155,6 @@ namespace Weather.Tests
             }
         }
 
-        // J9
         [Fact]
         public void OpacitySliderPreviewsKeepsOnOkRestoresOnCancelAndKeepsOnClose()
         {
@@ -197,7 +194,6 @@ namespace Weather.Tests
             }
         }
 
-        // J10
         [Fact]
         public void PaletteAndMapAreaButtonsSwitchAndSave()
         {
@@ -213,7 +209,6 @@ namespace Weather.Tests
             }
         }
 
-        // J11
         [Fact]
         public void QuickCombosEnableExactlyTheirOverlaysAndNoneTurnsAllOff()
         {
@@ -260,7 +255,6 @@ namespace Weather.Tests
             }
         }
 
-        // J12
         [Fact]
         public void SettingsComeBackWhenThePaneIsTakenAgain()
         {
