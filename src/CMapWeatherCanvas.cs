@@ -339,7 +339,7 @@ namespace Torrimex.Obdatra.Applications.Weather
         {
             get
             {
-                double scale = ((AxCMGeoCtlLib.AxCMapGeoControl)axGeoCtl).get_Property(CMGeoCtlLib.tagGC_PROPERTY.GC_RESOLUTION);
+                double scale = axGeoCtl.get_Property(CMGeoCtlLib.tagGC_PROPERTY.GC_RESOLUTION);
                 // Resolution is the control's resolution per unit of the current map scale.
                 return scale / MapScale;
             }

@@ -274,7 +274,7 @@ namespace Torrimex.Obdatra.Applications.Weather
         {
             // Apply opacity ..
 
-            float opacity = ((float)_LocalSettings.Opacity / ((float)byte.MaxValue + ((float)byte.MaxValue / 255.0f)));
+            float opacity = _LocalSettings.Opacity / (byte.MaxValue + byte.MaxValue / 255.0f);
             ApplyOpacity(wip, opacity);
         }
         #endregion
@@ -283,7 +283,7 @@ namespace Torrimex.Obdatra.Applications.Weather
         private void TransparencyChanged()
         {
             // Apply opacity ..
-            float opacity = ((float)_LocalSettings.Opacity / ((float)byte.MaxValue + ((float)byte.MaxValue / 255.0f)));
+            float opacity = _LocalSettings.Opacity / (byte.MaxValue + byte.MaxValue / 255.0f);
             List<IWeatherObserver> observers = SharedModuleManager.WeatherHandler.Observers;
             if (observers != null)
             {
@@ -307,10 +307,10 @@ namespace Torrimex.Obdatra.Applications.Weather
 
             // Each channel is scaled by 256 rather than 255, so a full channel value of 255 gives
             // about 0.996 and 64 gives 0.25.
-            float R = ((float)r1 / ((float)byte.MaxValue + ((float)byte.MaxValue / 255.0f)));
-            float A = ((float)a1 / ((float)byte.MaxValue + ((float)byte.MaxValue / 255.0f)));
-            float B = ((float)b1 / ((float)byte.MaxValue + ((float)byte.MaxValue / 255.0f)));
-            float G = ((float)g1 / ((float)byte.MaxValue + ((float)byte.MaxValue / 255.0f)));
+            float R = r1 / (byte.MaxValue + byte.MaxValue / 255.0f);
+            float A = a1 / (byte.MaxValue + byte.MaxValue / 255.0f);
+            float B = b1 / (byte.MaxValue + byte.MaxValue / 255.0f);
+            float G = g1 / (byte.MaxValue + byte.MaxValue / 255.0f);
 
             List<IWeatherObserver> observers = SharedModuleManager.WeatherHandler.Observers;
             if (observers != null)
@@ -692,7 +692,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             int zoomFrameHeight = Math.Max(zoomFrame.Height, MinimumSizeinPixels);
             int ViewWidth = Width;
             int ViewHeight = Height;
-            factor = Math.Min((double)ViewWidth / (double)zoomFrameWidth, (double)ViewHeight / (double)zoomFrameHeight);
+            factor = Math.Min((double)ViewWidth / zoomFrameWidth, (double)ViewHeight / zoomFrameHeight);
             // The centre is taken from the widened size, so a 0-width frame at X = 20 centres on
             // 25.
             Point pt = new Point(zoomFrame.X + zoomFrameWidth / 2, zoomFrame.Y + zoomFrameHeight / 2);

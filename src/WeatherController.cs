@@ -47,7 +47,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             {
                 if (_ViewHandler == null)
                 {
-                    _ViewHandler = new ViewHandler((UICanvas.Canvas)_PaneLocal._Canvas);
+                    _ViewHandler = new ViewHandler(_PaneLocal._Canvas);
                     _PaneLocal._Canvas.SetViewHandler(_ViewHandler);
                 }
                 else if (_ViewHandler.CurrentInteractionHandler != null)
