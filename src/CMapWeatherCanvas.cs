@@ -165,12 +165,10 @@ namespace Torrimex.Obdatra.Applications.Weather
 
 			Point p = GetContext().ToDev(g);
 
-			int x = p.X;
-			int y = p.Y;
 			// Any of the 0x11 flag bits reports a click count of 1, otherwise 0.
 			int flags = ((e.nFlags & 0x00000011)==0)? 0: 1;
 
-			MouseEventArgs args = new MouseEventArgs(MouseButtons, flags, x, y, 0);
+			MouseEventArgs args = new MouseEventArgs(MouseButtons, flags, p.X, p.Y, 0);
 
 			// The event is marked handled before dispatch so the control does not also act on the
 			// message; only mouse move, left down and left up are forwarded.
@@ -339,9 +337,8 @@ namespace Torrimex.Obdatra.Applications.Weather
         {
             get
             {
-                double scale = axGeoCtl.get_Property(CMGeoCtlLib.tagGC_PROPERTY.GC_RESOLUTION);
                 // Resolution is the control's resolution per unit of the current map scale.
-                return scale / MapScale;
+                return axGeoCtl.get_Property(CMGeoCtlLib.tagGC_PROPERTY.GC_RESOLUTION) / MapScale;
             }
         }
 

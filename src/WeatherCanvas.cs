@@ -203,8 +203,7 @@ namespace Torrimex.Obdatra.Applications.Weather
         /// </summary>
         private void Vessel()
         {
-            VoyageHandler _VoyageHandler = SharedModuleManager.VoyageHandler;
-            this.Center = _VoyageHandler.Position;
+            this.Center = SharedModuleManager.VoyageHandler.Position;
 
             List<IWeatherObserver> observers = SharedModuleManager.WeatherHandler.Observers;
             if (observers != null)
@@ -553,8 +552,6 @@ namespace Torrimex.Obdatra.Applications.Weather
             {
                 this.ShowBoat = false;
             }
-            double dist = MapScale;
-
             // Do this cause its' not ok to call overlayProcessor.Pan() right after panning.
             GlobePoint old_center = Center;
             PanChart(direction);
@@ -690,9 +687,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             const int MinimumSizeinPixels = 10;
             int zoomFrameWidth = Math.Max(zoomFrame.Width, MinimumSizeinPixels);
             int zoomFrameHeight = Math.Max(zoomFrame.Height, MinimumSizeinPixels);
-            int ViewWidth = Width;
-            int ViewHeight = Height;
-            factor = Math.Min((double)ViewWidth / zoomFrameWidth, (double)ViewHeight / zoomFrameHeight);
+            factor = Math.Min((double)Width / zoomFrameWidth, (double)Height / zoomFrameHeight);
             // The centre is taken from the widened size, so a 0-width frame at X = 20 centres on
             // 25.
             Point pt = new Point(zoomFrame.X + zoomFrameWidth / 2, zoomFrame.Y + zoomFrameHeight / 2);

@@ -315,7 +315,7 @@ namespace Torrimex.Obdatra.Applications.Weather
 
                 if (i == allValues.Length - 1)
                 {
-                    sb.Append(LT.Get(allValues[i] + ".Abbr") + "");
+                    sb.Append(LT.Get(allValues[i] + ".Abbr"));
                 }
                 else
                 {
@@ -343,8 +343,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             {
                 if (combos[i].Enabled)
                 {
-                    int combNo = i + 1;
-                    string value = string.Format("{0}{1}", "WeatherQuickCombo", combNo);
+                    string value = string.Format("{0}{1}", "WeatherQuickCombo", i + 1);
                     MultiButton.SetValue(btn,value);
                     btn.AdditionalButtonText = GetQuickComboStr(value);
                     return;
@@ -501,8 +500,7 @@ namespace Torrimex.Obdatra.Applications.Weather
         {
             bool state = State(sender, e);
 
-            MultiButton mbtn = sender as MultiButton;
-            MultiButton.SetOnOff(mbtn, state);
+            MultiButton.SetOnOff(sender as MultiButton, state);
 
             _PaneLocal._Canvas.IsOverlayPaletteVisible = state;
         }
@@ -510,8 +508,7 @@ namespace Torrimex.Obdatra.Applications.Weather
         private void DoShowMapArea(object sender, MultiChangedEventArgs e)
         {
             bool state = State(sender, e);
-            MultiButton mbtn = sender as MultiButton;
-            MultiButton.SetOnOff(mbtn, state);
+            MultiButton.SetOnOff(sender as MultiButton, state);
  
             _PaneLocal._Canvas.IsMapAreaVisible = state;
         }
@@ -648,8 +645,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             _opacityPreserve = _opacity;
             ((MultiButton)sender).AdditionalButtonText = e.EventTemplate.SliderValue.ToString() + e.EventTemplate.SliderSmallTickSuffix;
 
-            byte opacity = Conversion.PercentageToByte(_opacity);
-            _PaneLocal._Canvas.Opacity = opacity;
+            _PaneLocal._Canvas.Opacity = Conversion.PercentageToByte(_opacity);
         }
 
         /// <summary>
@@ -658,8 +654,7 @@ namespace Torrimex.Obdatra.Applications.Weather
         /// </summary>
         private void OpacityClicked(object sender, EventArgs e)
         {
-            byte opacity = _PaneLocal._Canvas.Opacity;
-            _opacity = _opacityPreserve = Conversion.BytesToPercentage(opacity);
+            _opacity = _opacityPreserve = Conversion.BytesToPercentage(_PaneLocal._Canvas.Opacity);
         }
 
         /// <summary>
@@ -674,8 +669,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             {
                 _opacity = e.NewValue;
 
-                byte opacity = Conversion.PercentageToByte(_opacity);
-                _PaneLocal._Canvas.Opacity = opacity;
+                _PaneLocal._Canvas.Opacity = Conversion.PercentageToByte(_opacity);
             }
         }
 
@@ -687,8 +681,7 @@ namespace Torrimex.Obdatra.Applications.Weather
         {
             _opacity = _opacityPreserve;
 
-            byte opacity = Conversion.PercentageToByte(_opacity);
-            _PaneLocal._Canvas.Opacity = opacity;
+            _PaneLocal._Canvas.Opacity = Conversion.PercentageToByte(_opacity);
         }
 
         private void OpacityClosed(object sender, EventArgs e)
@@ -704,8 +697,7 @@ namespace Torrimex.Obdatra.Applications.Weather
 
             btn.AdditionalButtonText = btn.SliderValue.ToString() + btn.SliderSmallTickSuffix;
 
-            byte opacity = Conversion.PercentageToByte(_opacity);
-            _PaneLocal._Canvas.Opacity = opacity;
+            _PaneLocal._Canvas.Opacity = Conversion.PercentageToByte(_opacity);
         }
 
         public void UpdateMainPanelButtons()

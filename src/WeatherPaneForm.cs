@@ -171,9 +171,7 @@ namespace Torrimex.Obdatra.Applications.Weather
         /// </summary>
         public override void ShowBoat()
         {
-            bool boatShowing = _Canvas.ShowBoat;
-
-            _Canvas.ShowBoat = !boatShowing;
+            _Canvas.ShowBoat = !_Canvas.ShowBoat;
         }
 
         #endregion methods
@@ -478,9 +476,7 @@ namespace Torrimex.Obdatra.Applications.Weather
                 return;
             }
 
-            WeatherOverlayEnabledStruct arg;
-
-            arg = e.Argument as WeatherOverlayEnabledStruct;
+            WeatherOverlayEnabledStruct arg = e.Argument as WeatherOverlayEnabledStruct;
 
             // If the argument is wrong, the exception surfaces as
             // RunWorkerCompletedEventArgs.Error, and the completed handler still runs.
@@ -547,8 +543,7 @@ namespace Torrimex.Obdatra.Applications.Weather
             {
                 return;
             }
-            bool enabled = c.OverlaySettingsIsAvailable();
-            b.State = enabled ? ButtonState.On : ButtonState.Off;
+            b.State = c.OverlaySettingsIsAvailable() ? ButtonState.On : ButtonState.Off;
             c.InitQuickCombosBtn();
         }
 

@@ -23,7 +23,6 @@ namespace Torrimex.Obdatra.Applications.Weather
         /// </summary>
         protected override void Initialize()
         {
-            Color frameColor = Palette.GetColor(4);
             _Frame = new ZoomFrame(this.Canvas, FrameMode.Zoom, true);            
             _Frame.SetPalette(this.Canvas.PenSet, 4,
                               this.Canvas.BrushSet, 4);
