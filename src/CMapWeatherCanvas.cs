@@ -299,10 +299,10 @@ namespace Torrimex.Obdatra.Applications.Weather
 			// the canvas centre is used.
 			if (ClientRectangle.Contains(p1))
 			{
-				double xFactor = (p0.X - p1.X);
-				double yFactor = (p0.Y - p1.Y);
+				double xOffset = (p0.X - p1.X);
+				double yOffset = (p0.Y - p1.Y);
 
-				return new Point(p1.X + Convert.ToInt32(xFactor/factor), p1.Y + Convert.ToInt32(yFactor/factor));
+				return new Point(p1.X + Convert.ToInt32(xOffset/factor), p1.Y + Convert.ToInt32(yOffset/factor));
 			}
 
 			return p0;

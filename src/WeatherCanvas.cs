@@ -225,13 +225,13 @@ namespace Torrimex.Obdatra.Applications.Weather
         // Helper function starts here --
 
         #region ApplyOpacity (helper)
-        private void ApplyOpacity(IWeatherOverlayProcessor wip, float opacity)
+        private void ApplyOpacity(IWeatherOverlayProcessor wop, float opacity)
         {
             // Disabled processors are skipped, so an opacity change made while an overlay is off
             // reaches it only when EnableOverlay switches it on and calls ApplyOverlaySettings.
-            if (wip != null && wip.Enable)
+            if (wop != null && wop.Enable)
             {
-                wip.Transparency = opacity;
+                wop.Transparency = opacity;
             }
         }
         #endregion
@@ -269,12 +269,12 @@ namespace Torrimex.Obdatra.Applications.Weather
 
 
         #region ApplyOverlaySettings (helper)
-        private void ApplyOverlaySettings(IWeatherOverlayProcessor wip)
+        private void ApplyOverlaySettings(IWeatherOverlayProcessor wop)
         {
             // Apply opacity ..
 
             float opacity = _LocalSettings.Opacity / (byte.MaxValue + byte.MaxValue / 255.0f);
-            ApplyOpacity(wip, opacity);
+            ApplyOpacity(wop, opacity);
         }
         #endregion
 
@@ -941,12 +941,12 @@ namespace Torrimex.Obdatra.Applications.Weather
         /// </summary>
         private void InitQuickCombos()
         {
-            string tmp = _LocalSettings.GetQuickComboValue();
+            string quickComboString = _LocalSettings.GetQuickComboValue();
             DisableAll();
-            if (!string.IsNullOrEmpty(tmp))
+            if (!string.IsNullOrEmpty(quickComboString))
             {
 
-                string[] Overlays = tmp.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] Overlays = quickComboString.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string str in Overlays)
                 {
                     WeatherOverlayEnum we = (WeatherOverlayEnum)Enum.Parse(typeof(WeatherOverlayEnum), str);

@@ -590,14 +590,14 @@ namespace Torrimex.Obdatra.Applications.Weather
         private void GoToBarometricalSettings()
         {
             _PaneLocal.ApplicationMenu.SetCurrentPanel("BarometricalOverlaySettingsPanel");
-            UpdateBaromerticalOverlaySettingsPanelButtons();
+            UpdateBarometricalOverlaySettingsPanelButtons();
         }
 
         /// <summary>
         /// Sets the barometric panel buttons from the canvas so they match the current state when
         /// the panel opens.
         /// </summary>
-        private void UpdateBaromerticalOverlaySettingsPanelButtons()
+        private void UpdateBarometricalOverlaySettingsPanelButtons()
         {
             MultiButton btn = _PaneLocal.ApplicationMenu.GetButton("BarometricalOverlaySettingsPanel", "btnShowFront");
             MultiButton.SetOnOff(btn, _PaneLocal._Canvas.ShowFront);
