@@ -138,7 +138,6 @@ namespace Torrimex.Obdatra.Applications.Weather
             base.RegisterEvents();
             try
             {
-                base.RegisterEvents();
                 axGeoCtl.MouseAction += new AxCMGeoCtlLib._ICMapGeoControlEvents_MouseActionEventHandler(this.axGeoCtl_MouseAction);
                 axGeoCtl.SelfDraw += new AxCMGeoCtlLib._ICMapGeoControlEvents_SelfDrawEventHandler(this.axGeoCtl_SelfDraw);
             }
