@@ -308,11 +308,6 @@ namespace Torrimex.Obdatra.Applications.Weather
             var sb = new StringBuilder(allValues.Length);
             for (var i = 0; i < allValues.Length; ++i)
             {
-                if (string.IsNullOrEmpty(allValues[i]))
-                {
-                    continue;
-                }
-
                 if (i == allValues.Length - 1)
                 {
                     sb.Append(LT.Get(allValues[i] + ".Abbr"));
